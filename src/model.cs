@@ -203,13 +203,14 @@ namespace Program
                                         if (n.MoveToAttribute("a", ""))
                                         {
                                             // A binding naming an unknown index is dropped; the
-                                            // navigator stays on the attribute when continue runs.
+                                            // navigator goes back to the binding before continue.
                                             if (atomsByIndex.TryGetValue(n.ValueAsInt, out a.A1))
                                             {
                                             }
                                             else
                                             {
                                                 Core.LogLine("format error: invalid index");
+                                                n.MoveToParent();
                                                 continue;
                                             }
 
@@ -226,6 +227,7 @@ namespace Program
                                             else
                                             {
                                                 Core.LogLine("format error: invalid index");
+                                                n.MoveToParent();
                                                 continue;
                                             }
 
