@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Program.Tests
+{
+    public class MainFormTests
+    {
+        const string Ethene = "<formula><atom i='0' p='6' m='12' c='0' x='0' y='0'/><atom i='1' p='6' m='12' c='0' x='100' y='0'/>"
+            + "<atom i='2' p='1' m='1' c='0' x='-50' y='80'/><binding a='0' b='1'/><binding a='0' b='1'/><binding a='0' b='2'/></formula>";
+
+        static MainForm Open()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ethene.xml");
+            File.WriteAllText(file, Ethene);
+            return new MainForm(file);
+        }
+
+        [Fact]
+        public void LoadsTheFileGivenAtStart()
+        {
+            using (MainForm form = Open())
+            {
+                Assert.Equal("Program - ethene.xml", form.Text);
+                ListBox list = form.Controls.OfType<ListBox>().Single();
+                Assert.Equal(new object[] { "C (0, 0)", "C (100, 0)", "H (-50, 80)" }, list.Items.Cast<object>().ToArray());
+            }
+        }
+
+        [Fact]
+        public void View3DListsTheOtherEndOfEachBondOncePerBondOrder()
+        {
+            using (MainForm form = Open())
+            {
+                ListBox list = form.Controls.OfType<ListBox>().Single();
+                for (int i = 0; i < list.Items.Count; i++)
+                    list.SetSelected(i, true);
+                Atom[] atoms = form.Controls.OfType<PropertyGrid>().Single().SelectedObjects.Cast<Atom>().ToArray();
+                Assert.Equal(3, atoms.Length);
+                Assert.All(atoms, a => Assert.True(a.Selected));
+
+                ToolStripMenuItem view = (ToolStripMenuItem)form.MainMenuStrip.Items["viewToolStripMenuItem"];
+                view.DropDownItems["view3DToolStripMenuItem"].PerformClick();
+                Assert.Equal(new[] { atoms[1], atoms[1], atoms[2] }, atoms[0].tmpBoundAtoms);
+                Assert.Equal(new[] { atoms[0], atoms[0] }, atoms[1].tmpBoundAtoms);
+                Assert.Equal(new[] { atoms[0] }, atoms[2].tmpBoundAtoms);
+
+                // The 3D view runs on its own thread until it is closed; the test waits for it to be
+                // disposed, so no other form is made while it closes.
+                Form view3D = null;
+                for (int i = 0; i < 200 && view3D == null; i++)
+                {
+                    Thread.Sleep(50);
+                    view3D = Application.OpenForms.OfType<View3D>().FirstOrDefault();
+                }
+                Assert.NotNull(view3D);
+                view3D.Invoke(new Action(view3D.Close));
+                for (int i = 0; i < 200 && !view3D.IsDisposed; i++)
+                    Thread.Sleep(50);
+            }
+        }
+    }
+}
