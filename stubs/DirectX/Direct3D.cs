@@ -64,6 +64,7 @@ namespace Microsoft.DirectX.Direct3D
     public class Device : IDisposable
     {
         readonly Control control;
+        PresentParameters[] presentParameters;
         internal Bitmap BackBuffer;
 
         public event EventHandler DeviceLost;
@@ -73,8 +74,21 @@ namespace Microsoft.DirectX.Direct3D
         public Device(int adapter, DeviceType deviceType, Control renderWindow, CreateFlags behaviorFlags, params PresentParameters[] presentationParameters)
         {
             Check(presentationParameters);
+            presentParameters = presentationParameters;
             control = renderWindow;
             CreateBackBuffer();
+            control.Resize += ControlResize;
+        }
+
+        /// <summary>
+        /// Resets with the last present parameters when the control's client area is resized to
+        /// a size that is not empty and differs from the back buffer's.
+        /// </summary>
+        void ControlResize(object sender, EventArgs e)
+        {
+            Size size = control.ClientSize;
+            if (size.Width > 0 && size.Height > 0 && size != BackBuffer.Size)
+                Reset(presentParameters);
         }
 
         static void Check(PresentParameters[] presentationParameters)
@@ -120,6 +134,7 @@ namespace Microsoft.DirectX.Direct3D
         public void Reset(params PresentParameters[] presentationParameters)
         {
             Check(presentationParameters);
+            presentParameters = presentationParameters;
             if (DeviceLost != null) DeviceLost(this, EventArgs.Empty);
             BackBuffer.Dispose();
             CreateBackBuffer();
@@ -128,6 +143,7 @@ namespace Microsoft.DirectX.Direct3D
 
         public void Dispose()
         {
+            control.Resize -= ControlResize;
             BackBuffer.Dispose();
         }
     }
