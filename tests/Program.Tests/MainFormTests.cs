@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -14,10 +12,10 @@ namespace Program.Tests
         const string Ethene = "<formula><atom i='0' p='6' m='12' c='0' x='0' y='0'/><atom i='1' p='6' m='12' c='0' x='100' y='0'/>"
             + "<atom i='2' p='1' m='1' c='0' x='-50' y='80'/><binding a='0' b='1'/><binding a='0' b='1'/><binding a='0' b='2'/></formula>";
 
-        static MainForm Open()
+        internal static MainForm Open(string name = "ethene.xml", string xml = Ethene)
         {
-            string file = Path.Combine(Path.GetTempPath(), "ethene.xml");
-            File.WriteAllText(file, Ethene);
+            string file = Path.Combine(Path.GetTempPath(), name);
+            File.WriteAllText(file, xml);
             return new MainForm(file);
         }
 
@@ -44,24 +42,11 @@ namespace Program.Tests
                 Assert.Equal(3, atoms.Length);
                 Assert.All(atoms, a => Assert.True(a.Selected));
 
-                ToolStripMenuItem view = (ToolStripMenuItem)form.MainMenuStrip.Items["viewToolStripMenuItem"];
-                view.DropDownItems["view3DToolStripMenuItem"].PerformClick();
+                View3D view3D = View3DTests.Open(form);
                 Assert.Equal(new[] { atoms[1], atoms[1], atoms[2] }, atoms[0].tmpBoundAtoms);
                 Assert.Equal(new[] { atoms[0], atoms[0] }, atoms[1].tmpBoundAtoms);
                 Assert.Equal(new[] { atoms[0] }, atoms[2].tmpBoundAtoms);
-
-                // The 3D view runs on its own thread until it is closed; the test waits for it to be
-                // disposed, so no other form is made while it closes.
-                Form view3D = null;
-                for (int i = 0; i < 200 && view3D == null; i++)
-                {
-                    Thread.Sleep(50);
-                    view3D = Application.OpenForms.OfType<View3D>().FirstOrDefault();
-                }
-                Assert.NotNull(view3D);
-                view3D.Invoke(new Action(view3D.Close));
-                for (int i = 0; i < 200 && !view3D.IsDisposed; i++)
-                    Thread.Sleep(50);
+                View3DTests.Close(form, view3D);
             }
         }
     }
