@@ -33,7 +33,7 @@ namespace Program
         {
             foreach (Element e in Elements)
             {
-                if (e.Abbreviation.Equals(a, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(e.Abbreviation, a, StringComparison.OrdinalIgnoreCase))
                     return e;
             }
             throw new Exception("Element nicht gefunden");
@@ -47,15 +47,15 @@ namespace Program
             {
                 foreach (Element e in Elements)
                 {
-                    if (e.Abbreviation.Equals(s, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(e.Abbreviation, s, StringComparison.OrdinalIgnoreCase))
                         return e;
                 }
-                // Starts at 1 because entry 0 is a placeholder with no name, which would fail the
-                // comparison.
+                // Starts at 1 because entry 0 is a placeholder with no name; a short or empty line
+                // of the resource also leaves an entry with no name, which never matches.
                 for (int i = 1; i < Elements.Length; i++)
                 {
                     Element e = Elements[i];
-                    if (e.Name.Equals(s, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(e.Name, s, StringComparison.OrdinalIgnoreCase))
                         return e;
                 }
             }
@@ -63,7 +63,7 @@ namespace Program
                 for (int i = 1; i < Elements.Length; i++)
                 {
                     Element e = Elements[i];
-                    if (e.Name.StartsWith(s, StringComparison.OrdinalIgnoreCase))
+                    if (e.Name != null && e.Name.StartsWith(s, StringComparison.OrdinalIgnoreCase))
                         return e;
                 }
             }

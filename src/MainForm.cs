@@ -104,7 +104,8 @@ namespace Program
         {
             if (saveFileDialog1.ShowDialog(this) == DialogResult.OK)
             {
-                formula.SaveToXml(System.Xml.XmlWriter.Create(saveFileDialog1.FileName), true);
+                using (System.Xml.XmlWriter w = System.Xml.XmlWriter.Create(saveFileDialog1.FileName))
+                    formula.SaveToXml(w, true);
             }
         }
 

@@ -202,8 +202,9 @@ namespace Program
                                         //A-index
                                         if (n.MoveToAttribute("a", ""))
                                         {
-                                            // A binding naming an unknown index is dropped; the
-                                            // navigator goes back to the binding before continue.
+                                            // A binding naming an unknown index, or lacking a or
+                                            // b, is dropped; the navigator goes back to the
+                                            // binding before continue.
                                             if (atomsByIndex.TryGetValue(n.ValueAsInt, out a.A1))
                                             {
                                             }
@@ -216,7 +217,7 @@ namespace Program
 
                                             n.MoveToParent();
                                         }
-                                        else Core.LogLine("format error: attribute p not found");
+                                        else { Core.LogLine("format error: attribute a not found"); continue; }
 
                                         //B-index
                                         if (n.MoveToAttribute("b", ""))
@@ -233,7 +234,7 @@ namespace Program
 
                                             n.MoveToParent();
                                         }
-                                        else Core.LogLine("format error: attribute p not found");
+                                        else { Core.LogLine("format error: attribute b not found"); continue; }
 
                                         // Repeated bindings between the same pair, in either
                                         // direction, raise the bond order instead of adding a new
@@ -264,16 +265,20 @@ namespace Program
                 else Core.LogLine("invalid file format");
             }
             else Core.LogLine("invalid file format");
-            // Atoms with zero or negative protons are removed after loading, but a binding that
-            // already references one keeps it.
+            // Atoms whose proton count is not in the element table are removed after loading,
+            // together with the bindings that reference them.
             foreach (Atom loadedAtom in atomsByIndex.Values)
                 Atoms.Add(loadedAtom);
             {
-                //correct Atoms with protons<=0
+                //correct Atoms with protons<=0 or beyond the element table
                 for (int i = 0; i < Atoms.Count; i++)
                 {
                     Atom a = Atoms[i];
-                    if (a.Protons <= 0) { Atoms.RemoveAt(i); i--; }
+                    if (a.Protons <= 0 || a.Protons >= Program.Element.Elements.Length)
+                    {
+                        Atoms.RemoveAt(i); i--;
+                        Connections.RemoveAll(c => c.A1 == a || c.A2 == a);
+                    }
                 }
             }
         }
@@ -345,7 +350,8 @@ namespace Program
 
         public void SaveToXml(string file_name)
         {
-            SaveToXml(System.Xml.XmlWriter.Create(file_name), false);
+            using (System.Xml.XmlWriter w = System.Xml.XmlWriter.Create(file_name))
+                SaveToXml(w, false);
         }
     }
 }

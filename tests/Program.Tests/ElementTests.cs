@@ -34,6 +34,20 @@ namespace Program.Tests
             Assert.Equal(11, Element.Find("sod").Protons);
             Exception e = Assert.Throws<Exception>(() => Element.Find("Unobtainium"));
             Assert.Equal("Element nicht gefunden", e.Message);
+
+            // A table read from a resource that ends in a newline has an empty last entry.
+            Element[] table = Element.Elements;
+            Element.Elements = new Element[table.Length + 1];
+            table.CopyTo(Element.Elements, 0);
+            try
+            {
+                Assert.Equal(8, Element.Find("Oxygen").Protons);
+                Assert.Equal("Element nicht gefunden", Assert.Throws<Exception>(() => Element.Find("Unobtainium")).Message);
+            }
+            finally
+            {
+                Element.Elements = table;
+            }
         }
 
         [Fact]

@@ -30,19 +30,21 @@ namespace Program.Tests
         public void BadBindingIsDroppedAndTheRestOfTheFileLoads()
         {
             Formula f = Load("<formula><atom i='0' p='6' m='12' c='0' x='0' y='0'/><atom i='1' p='8' m='16' c='0' x='1' y='0'/>"
-                + "<binding a='0' b='7'/><atom i='2' p='1' m='1' c='0' x='2' y='0'/><binding a='0' b='1'/></formula>");
+                + "<binding a='0' b='7'/><atom i='2' p='1' m='1' c='0' x='2' y='0'/><binding a='0'/><binding a='0' b='1'/></formula>");
             Assert.Equal(3, f.Atoms.Count);
-            Assert.Single(f.Connections);
+            Assert.Same(f.Atoms[1], Assert.Single(f.Connections).A2);
         }
 
         [Fact]
-        public void RepeatedBindingsRaiseTheBondOrderAndAtomsWithoutProtonsAreDropped()
+        public void RepeatedBindingsRaiseTheBondOrderAndAtomsOutsideTheTableAreDroppedWithTheirBindings()
         {
             Formula f = Load("<formula><atom i='0' p='6' m='12' c='0' x='0' y='0'/><atom i='1' p='8' m='16' c='0' x='1' y='0'/>"
-                + "<atom i='2' p='0' m='0' c='0' x='2' y='0'/><binding a='0' b='1'/><binding a='1' b='0'/></formula>");
+                + "<atom i='2' p='0' m='0' c='0' x='2' y='0'/><atom i='3' p='99' m='200' c='0' x='3' y='0'/>"
+                + "<binding a='0' b='1'/><binding a='1' b='0'/><binding a='0' b='2'/><binding a='3' b='1'/></formula>");
             Assert.Equal(2, f.Atoms.Count);
             Assert.Single(f.Connections);
             Assert.Equal(2, f.Connections[0].Count);
+            Assert.Equal(2, Load(Save(f, false)).Atoms.Count);
         }
 
         [Fact]
