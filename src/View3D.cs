@@ -35,6 +35,7 @@ namespace Program
         float clipNear = 10;
         float clipFar = 10000;
         bool use_hq_meshes = false;
+        System.Drawing.Image clipboardImage;
         Effect effect;
         /// <summary>
         /// Static, so these settings carry over to every View3D opened later in the process, on any
@@ -299,7 +300,6 @@ namespace Program
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(errors);
                     Core.ErrorDialog(ex);
                     if (errors != "")
                     {
@@ -324,6 +324,8 @@ namespace Program
                 effect = null;
             }
             font.Dispose();
+            fontInfo.Dispose();
+            LostDeviceRs();
             device.Dispose();
             device = null;
         }
@@ -1058,8 +1060,11 @@ namespace Program
             Microsoft.DirectX.Direct3D.Surface tsup = device.GetBackBuffer(0, 0, BackBufferType.Mono);
             GraphicsStream imageStream = Microsoft.DirectX.Direct3D.SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, tsup);
             // The back buffer is encoded as BMP in memory and then loaded as a System.Drawing
-            // image for the clipboard.
-            Clipboard.SetImage(System.Drawing.Image.FromStream(imageStream));
+            // image for the clipboard. Mono's clipboard reads that image only when a program
+            // pastes, so it is kept until the next copy replaces it.
+            if (clipboardImage != null) clipboardImage.Dispose();
+            clipboardImage = System.Drawing.Image.FromStream(imageStream);
+            Clipboard.SetImage(clipboardImage);
             imageStream.Close();
             tsup.Dispose();
         }
@@ -1107,7 +1112,7 @@ namespace Program
             if (!preview)
             {
                 avi = new AviWriter();
-                avi_graphic = avi.Open(sequenceSaveFileDialog.FileName, 25, panel1.Width, panel1.Height);
+                avi_graphic = avi.Open(sequenceSaveFileDialog.FileName, (int)sequenceFpsInput.Value, panel1.Width, panel1.Height);
                 this.Activate();
             }
 

@@ -73,6 +73,9 @@ namespace Program
             foreach (Constraint3D con in Constraints)
             {
                 float dist = (con.A.P - con.B.P).Length();
+                // Coincident atoms give no direction to pull along, and dividing by their zero
+                // distance would spread NaN to every position; the repulsion below skips them too.
+                if (dist == 0) continue;
                 // diff is the separation minus that separation rescaled to the target length; e.g.
                 // atoms 3 apart with Distance 2 give diff of length 1 along A-B, so A and B each
                 // move 1 closer in velocity.

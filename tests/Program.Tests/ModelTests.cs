@@ -115,6 +115,14 @@ namespace Program.Tests
             f.ApproximationStep(0);
             Assert.Equal(2.8f, (a.P - b.P).Length(), 4);
             Assert.Equal(0f, (a.P + b.P).Length(), 4);
+
+            // Two constrained atoms at the same place leave the others' positions numbers.
+            Atom3D c = new Atom3D(), d = new Atom3D();
+            f.Atoms.Add(c);
+            f.Atoms.Add(d);
+            f.Constraints.Add(new Constraint3D(c, d, 2));
+            f.ApproximationStep(0);
+            Assert.False(float.IsNaN(a.P.X));
         }
     }
 }

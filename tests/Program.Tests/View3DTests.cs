@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -172,6 +173,38 @@ namespace Program.Tests
                 Assert.Equal(318, viewport.Width);
                 Assert.Equal(238, viewport.Height);
             }));
+        }
+
+        [Fact]
+        public void RenderWritesTheSequenceAtTheChosenFrameRate()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "sequence.avi");
+            File.Delete(file);
+            WithView(view3D =>
+            {
+                On(view3D, () =>
+                {
+                    Find<NumericUpDown>(view3D, "sequenceLengthInput").Value = 1;
+                    Find<NumericUpDown>(view3D, "sequenceFpsInput").Value = 10;
+                });
+                view3D.BeginInvoke((Action)(() => Find<Button>(view3D, "button1").PerformClick()));
+                // The save dialog is Mono's own form: its file name box and its Save button.
+                FileDialog dialog = (FileDialog)Field(view3D, "sequenceSaveFileDialog");
+                Func<string, object> part = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                Button save = (Button)part("openSaveButton");
+                Assert.True(WaitFor(() => On(view3D, () => save.Visible)));
+                On(view3D, () =>
+                {
+                    ((ComboBox)part("fileNameComboBox")).Text = file;
+                    save.PerformClick();
+                });
+                Assert.True(WaitFor(() => On(view3D, () => view3D.Enabled && File.Exists(file))));
+            });
+            byte[] data = File.ReadAllBytes(file);
+            File.Delete(file);
+            Assert.Equal(100000, BitConverter.ToInt32(data, 32)); // microseconds per frame
+            Assert.Equal(10, BitConverter.ToInt32(data, 48)); // frames
+            Assert.Equal(10, BitConverter.ToInt32(data, 132)); // rate
         }
 
         [Fact]
