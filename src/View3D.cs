@@ -41,8 +41,8 @@ namespace Program
         /// Static, so these settings carry over to every View3D opened later in the process, on any
         /// thread.
         /// </summary>
-        static decimal defAtomSize0 = 90;
-        static decimal defAtomSize1 = 70;
+        static decimal defAtomSize = 90;
+        static decimal defBondSize = 70;
         static int defSelectedTechnique = 0;
         static bool defUseHqMesh = true;
 
@@ -62,11 +62,11 @@ namespace Program
         private System.ComponentModel.IContainer components;
 
         private Panel panel1;
-        private NumericUpDown numericUpDown1;
+        private NumericUpDown atomSizeUpDown;
         private ComboBox techniqueComboBox;
         private CheckBox checkBoxHq;
         private Label label1;
-        private CheckBox checkBox1;
+        private CheckBox solveCheckBox;
         private MenuStrip menuStrip1;
         private ToolStripMenuItem fileToolStripMenuItem;
         private ToolStripMenuItem saveToolStripMenuItem;
@@ -89,19 +89,19 @@ namespace Program
         private ToolStripMenuItem editToolStripMenuItem;
         private ToolStripMenuItem copyToolStripMenuItem;
         private Label label3;
-        private NumericUpDown numericUpDown2;
+        private NumericUpDown bondSizeUpDown;
         private NumericUpDown sequenceFpsInput;
         private Label label6;
         private NumericUpDown sequenceLengthInput;
         private Label label5;
         private NumericUpDown sequenceRpsXInput;
         private Label label4;
-        private Button button1;
+        private Button renderButton;
         private NumericUpDown sequenceRpsYInput;
         private Label label7;
         private SaveFileDialog sequenceSaveFileDialog;
-        private Button button2;
-        private ComboBox comboBox1;
+        private Button previewButton;
+        private ComboBox sizeComboBox;
         private Label label8;
         private GroupBox groupBox1;
         private Atom3D lastHoveredAtom;
@@ -345,10 +345,10 @@ namespace Program
                 double frametimeS = (double)dticks / ticks_per_s;
 
                 // Both spinners are percentages. With the defaults 90 and 70, atomSizePreFe is 0.9
-                // and atomSize is 0.7 * 0.9 = 0.63, so bond thickness also follows the atom-size
+                // and bondSize is 0.7 * 0.9 = 0.63, so bond thickness also follows the atom-size
                 // spinner.
-                float atomSizePreFe = (float)numericUpDown1.Value * 0.01f;
-                float atomSize = (float)numericUpDown2.Value * 0.01f * atomSizePreFe;
+                float atomSizePreFe = (float)atomSizeUpDown.Value * 0.01f;
+                float bondSize = (float)bondSizeUpDown.Value * 0.01f * atomSizePreFe;
 
                 
 
@@ -483,7 +483,7 @@ namespace Program
                             }
 
                             // draw connections
-                            if (atomSize > 0)
+                            if (bondSize > 0)
                             {
                                 // Mesh.Cylinder(device, 1, 1, 2, ...) has radius 1 and length 2
                                 // along Z and is centred on the origin. Its Z axis is therefore
@@ -500,9 +500,9 @@ namespace Program
                                     x.Normalize();
 
                                     // Bond thickness comes from the smaller atom radius. For
-                                    // example, radius 0.7 with atomSize 0.63 gives 0.7 * 0.3333 *
+                                    // example, radius 0.7 with bondSize 0.63 gives 0.7 * 0.3333 *
                                     // 0.63, about 0.147.
-                                    float s = (float)Math.Min(con.A.E.Radius, con.B.E.Radius) * 0.3333f * atomSize;
+                                    float s = (float)Math.Min(con.A.E.Radius, con.B.E.Radius) * 0.3333f * bondSize;
                                     y *= s;
                                     x *= s;
 
@@ -731,8 +731,8 @@ namespace Program
             // CheckedChanged only if the value differs, and that handler updates use_hq_meshes.
             use_hq_meshes = checkBoxHq.Checked;
 
-            numericUpDown2.Value = defAtomSize1;
-            numericUpDown1.Value = defAtomSize0;
+            bondSizeUpDown.Value = defBondSize;
+            atomSizeUpDown.Value = defAtomSize;
             checkBoxHq.Checked = defUseHqMesh;
         }
 
@@ -854,7 +854,7 @@ namespace Program
 
                 while (form.Visible)
                 {
-                    if (form.checkBox1.Checked)
+                    if (form.solveCheckBox.Checked)
                     {
                         // The FE spinner value is passed to each approximation step.
                         form.formular.ApproximationStep((float)form.feUpDown.Value);
@@ -1074,14 +1074,14 @@ namespace Program
 
         }
 
-        private void numericUpDown2_ValueChanged(object sender, EventArgs e)
+        private void bondSizeUpDown_ValueChanged(object sender, EventArgs e)
         {
-            defAtomSize1 = numericUpDown2.Value;
+            defBondSize = bondSizeUpDown.Value;
         }
 
-        private void numericUpDown1_ValueChanged(object sender, EventArgs e)
+        private void atomSizeUpDown_ValueChanged(object sender, EventArgs e)
         {
-            defAtomSize0 = numericUpDown1.Value;
+            defAtomSize = atomSizeUpDown.Value;
         }
 
         /// <summary>
@@ -1118,8 +1118,8 @@ namespace Program
 
             float fps = (float)sequenceFpsInput.Value;
             float length = (float)sequenceLengthInput.Value;
-            float atomSizePreFe = (float)numericUpDown1.Value * 0.01f;
-            float atomSize = (float)numericUpDown2.Value * 0.01f * atomSizePreFe;
+            float atomSizePreFe = (float)atomSizeUpDown.Value * 0.01f;
+            float bondSize = (float)bondSizeUpDown.Value * 0.01f * atomSizePreFe;
 
             // Truncated to whole frames. The defaults of 4 s at 25 fps give 100 frames.
             int framecount = (int)(length * fps);
@@ -1196,7 +1196,7 @@ namespace Program
                     }
 
                     // draw connections
-                    if (atomSize > 0)
+                    if (bondSize > 0)
                     {
                         foreach (Connection3D con in formular.Connections)
                         {
@@ -1208,7 +1208,7 @@ namespace Program
                             y.Normalize();
                             x.Normalize();
 
-                            float s = (float)Math.Min(con.A.E.Radius, con.B.E.Radius) * 0.3333f * atomSize;
+                            float s = (float)Math.Min(con.A.E.Radius, con.B.E.Radius) * 0.3333f * bondSize;
                             y *= s;
                             x *= s;
 
@@ -1338,25 +1338,25 @@ namespace Program
             }
         }
 
-        private void button1_Click_2(object sender, EventArgs e)
+        private void renderButton_Click(object sender, EventArgs e)
         {
             toolStripStatusLabel.Text = "rendering sequence file ...";
             renderSequence(false);
             toolStripStatusLabel.Text = "ok";
         }
 
-        private void button2_Click_1(object sender, EventArgs e)
+        private void previewButton_Click(object sender, EventArgs e)
         {
             toolStripStatusLabel.Text = "preview rendering (not realtime)";
             renderSequence(true);
             toolStripStatusLabel.Text = "ok";
         }
 
-        private void comboBox1_SelectedValueChanged(object sender, EventArgs e)
+        private void sizeComboBox_SelectedValueChanged(object sender, EventArgs e)
         {
-            if (comboBox1.SelectedItem.ToString() != "-")
+            if (sizeComboBox.SelectedItem.ToString() != "-")
             {
-                string[] ss = comboBox1.SelectedItem.ToString().Split('x');
+                string[] ss = sizeComboBox.SelectedItem.ToString().Split('x');
                 // The panel is anchored on all sides. Adding the current difference between form
                 // and panel gives the panel exactly the chosen pixel size, e.g. "640x360" makes it
                 // 640 by 360.
@@ -1370,7 +1370,7 @@ namespace Program
         {
             // A manual resize resets the choice to "-". That raises SelectedValueChanged, which
             // leaves the size alone for "-".
-            comboBox1.SelectedIndex = 0;
+            sizeComboBox.SelectedIndex = 0;
         }
         
         protected override void Dispose(bool disposing)
@@ -1386,21 +1386,21 @@ namespace Program
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(View3D));
             this.panel1 = new System.Windows.Forms.Panel();
-            this.numericUpDown1 = new System.Windows.Forms.NumericUpDown();
+            this.atomSizeUpDown = new System.Windows.Forms.NumericUpDown();
             this.techniqueComboBox = new System.Windows.Forms.ComboBox();
             this.checkBoxHq = new System.Windows.Forms.CheckBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
+            this.solveCheckBox = new System.Windows.Forms.CheckBox();
             this.exportSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
             this.colorDialog1 = new System.Windows.Forms.ColorDialog();
             this.label3 = new System.Windows.Forms.Label();
-            this.numericUpDown2 = new System.Windows.Forms.NumericUpDown();
-            this.comboBox1 = new System.Windows.Forms.ComboBox();
+            this.bondSizeUpDown = new System.Windows.Forms.NumericUpDown();
+            this.sizeComboBox = new System.Windows.Forms.ComboBox();
             this.label8 = new System.Windows.Forms.Label();
-            this.button2 = new System.Windows.Forms.Button();
+            this.previewButton = new System.Windows.Forms.Button();
             this.sequenceRpsYInput = new System.Windows.Forms.NumericUpDown();
             this.label7 = new System.Windows.Forms.Label();
-            this.button1 = new System.Windows.Forms.Button();
+            this.renderButton = new System.Windows.Forms.Button();
             this.sequenceFpsInput = new System.Windows.Forms.NumericUpDown();
             this.label6 = new System.Windows.Forms.Label();
             this.sequenceLengthInput = new System.Windows.Forms.NumericUpDown();
@@ -1432,8 +1432,8 @@ namespace Program
             this.hintergrundfarbeToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.feUpDown = new System.Windows.Forms.NumericUpDown();
             this.label9 = new System.Windows.Forms.Label();
-            ((System.ComponentModel.ISupportInitialize)(this.numericUpDown1)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.numericUpDown2)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.atomSizeUpDown)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.bondSizeUpDown)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceRpsYInput)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceFpsInput)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceLengthInput)).BeginInit();
@@ -1459,29 +1459,29 @@ namespace Program
             this.panel1.MouseDown += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseDown);
             this.panel1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.panel1_MouseMove);
             // 
-            // numericUpDown1
+            // atomSizeUpDown
             // 
-            this.numericUpDown1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.numericUpDown1.Increment = new decimal(new int[] {
+            this.atomSizeUpDown.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.atomSizeUpDown.Increment = new decimal(new int[] {
             10,
             0,
             0,
             0});
-            this.numericUpDown1.Location = new System.Drawing.Point(811, 39);
-            this.numericUpDown1.Maximum = new decimal(new int[] {
+            this.atomSizeUpDown.Location = new System.Drawing.Point(811, 39);
+            this.atomSizeUpDown.Maximum = new decimal(new int[] {
             500,
             0,
             0,
             0});
-            this.numericUpDown1.Name = "numericUpDown1";
-            this.numericUpDown1.Size = new System.Drawing.Size(46, 20);
-            this.numericUpDown1.TabIndex = 2;
-            this.numericUpDown1.Value = new decimal(new int[] {
+            this.atomSizeUpDown.Name = "atomSizeUpDown";
+            this.atomSizeUpDown.Size = new System.Drawing.Size(46, 20);
+            this.atomSizeUpDown.TabIndex = 2;
+            this.atomSizeUpDown.Value = new decimal(new int[] {
             100,
             0,
             0,
             0});
-            this.numericUpDown1.ValueChanged += new System.EventHandler(this.numericUpDown1_ValueChanged);
+            this.atomSizeUpDown.ValueChanged += new System.EventHandler(this.atomSizeUpDown_ValueChanged);
             // 
             // techniqueComboBox
             // 
@@ -1513,18 +1513,18 @@ namespace Program
             this.label1.TabIndex = 5;
             this.label1.Text = "Render mode";
             // 
-            // checkBox1
+            // solveCheckBox
             // 
-            this.checkBox1.Appearance = System.Windows.Forms.Appearance.Button;
-            this.checkBox1.AutoSize = true;
-            this.checkBox1.Checked = true;
-            this.checkBox1.CheckState = System.Windows.Forms.CheckState.Checked;
-            this.checkBox1.Location = new System.Drawing.Point(12, 38);
-            this.checkBox1.Name = "checkBox1";
-            this.checkBox1.Size = new System.Drawing.Size(42, 23);
-            this.checkBox1.TabIndex = 6;
-            this.checkBox1.Text = "solve";
-            this.checkBox1.UseVisualStyleBackColor = true;
+            this.solveCheckBox.Appearance = System.Windows.Forms.Appearance.Button;
+            this.solveCheckBox.AutoSize = true;
+            this.solveCheckBox.Checked = true;
+            this.solveCheckBox.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.solveCheckBox.Location = new System.Drawing.Point(12, 38);
+            this.solveCheckBox.Name = "solveCheckBox";
+            this.solveCheckBox.Size = new System.Drawing.Size(42, 23);
+            this.solveCheckBox.TabIndex = 6;
+            this.solveCheckBox.Text = "solve";
+            this.solveCheckBox.UseVisualStyleBackColor = true;
             // 
             // exportSaveFileDialog
             // 
@@ -1546,35 +1546,35 @@ namespace Program
             this.label3.Text = "d";
             this.label3.Click += new System.EventHandler(this.label3_Click);
             // 
-            // numericUpDown2
+            // bondSizeUpDown
             // 
-            this.numericUpDown2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.numericUpDown2.Increment = new decimal(new int[] {
+            this.bondSizeUpDown.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.bondSizeUpDown.Increment = new decimal(new int[] {
             10,
             0,
             0,
             0});
-            this.numericUpDown2.Location = new System.Drawing.Point(713, 39);
-            this.numericUpDown2.Maximum = new decimal(new int[] {
+            this.bondSizeUpDown.Location = new System.Drawing.Point(713, 39);
+            this.bondSizeUpDown.Maximum = new decimal(new int[] {
             500,
             0,
             0,
             0});
-            this.numericUpDown2.Name = "numericUpDown2";
-            this.numericUpDown2.Size = new System.Drawing.Size(46, 20);
-            this.numericUpDown2.TabIndex = 10;
-            this.numericUpDown2.Value = new decimal(new int[] {
+            this.bondSizeUpDown.Name = "bondSizeUpDown";
+            this.bondSizeUpDown.Size = new System.Drawing.Size(46, 20);
+            this.bondSizeUpDown.TabIndex = 10;
+            this.bondSizeUpDown.Value = new decimal(new int[] {
             100,
             0,
             0,
             0});
-            this.numericUpDown2.ValueChanged += new System.EventHandler(this.numericUpDown2_ValueChanged);
+            this.bondSizeUpDown.ValueChanged += new System.EventHandler(this.bondSizeUpDown_ValueChanged);
             // 
-            // comboBox1
+            // sizeComboBox
             // 
-            this.comboBox1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.comboBox1.FormattingEnabled = true;
-            this.comboBox1.Items.AddRange(new object[] {
+            this.sizeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.sizeComboBox.FormattingEnabled = true;
+            this.sizeComboBox.Items.AddRange(new object[] {
             "-",
             "240x160",
             "320x240",
@@ -1585,11 +1585,11 @@ namespace Program
             "800x450",
             "800x600",
             "1280x720"});
-            this.comboBox1.Location = new System.Drawing.Point(95, 47);
-            this.comboBox1.Name = "comboBox1";
-            this.comboBox1.Size = new System.Drawing.Size(59, 21);
-            this.comboBox1.TabIndex = 11;
-            this.comboBox1.SelectedValueChanged += new System.EventHandler(this.comboBox1_SelectedValueChanged);
+            this.sizeComboBox.Location = new System.Drawing.Point(95, 47);
+            this.sizeComboBox.Name = "sizeComboBox";
+            this.sizeComboBox.Size = new System.Drawing.Size(59, 21);
+            this.sizeComboBox.TabIndex = 11;
+            this.sizeComboBox.SelectedValueChanged += new System.EventHandler(this.sizeComboBox_SelectedValueChanged);
             // 
             // label8
             // 
@@ -1600,15 +1600,15 @@ namespace Program
             this.label8.TabIndex = 10;
             this.label8.Text = "Size";
             // 
-            // button2
+            // previewButton
             // 
-            this.button2.Location = new System.Drawing.Point(11, 22);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(68, 23);
-            this.button2.TabIndex = 9;
-            this.button2.Text = "Preview";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click_1);
+            this.previewButton.Location = new System.Drawing.Point(11, 22);
+            this.previewButton.Name = "previewButton";
+            this.previewButton.Size = new System.Drawing.Size(68, 23);
+            this.previewButton.TabIndex = 9;
+            this.previewButton.Text = "Preview";
+            this.previewButton.UseVisualStyleBackColor = true;
+            this.previewButton.Click += new System.EventHandler(this.previewButton_Click);
             // 
             // sequenceRpsYInput
             // 
@@ -1637,15 +1637,15 @@ namespace Program
             this.label7.TabIndex = 7;
             this.label7.Text = "Y-Rotation speed (1/s)";
             // 
-            // button1
+            // renderButton
             // 
-            this.button1.Location = new System.Drawing.Point(11, 47);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(68, 23);
-            this.button1.TabIndex = 6;
-            this.button1.Text = "Render";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click_2);
+            this.renderButton.Location = new System.Drawing.Point(11, 47);
+            this.renderButton.Name = "renderButton";
+            this.renderButton.Size = new System.Drawing.Size(68, 23);
+            this.renderButton.TabIndex = 6;
+            this.renderButton.Text = "Render";
+            this.renderButton.UseVisualStyleBackColor = true;
+            this.renderButton.Click += new System.EventHandler(this.renderButton_Click);
             // 
             // sequenceFpsInput
             // 
@@ -1744,11 +1744,11 @@ namespace Program
             | System.Windows.Forms.AnchorStyles.Right)));
             this.groupBox1.BackColor = System.Drawing.Color.Gainsboro;
             this.groupBox1.Controls.Add(this.label4);
-            this.groupBox1.Controls.Add(this.button1);
+            this.groupBox1.Controls.Add(this.renderButton);
             this.groupBox1.Controls.Add(this.sequenceFpsInput);
-            this.groupBox1.Controls.Add(this.comboBox1);
+            this.groupBox1.Controls.Add(this.sizeComboBox);
             this.groupBox1.Controls.Add(this.label6);
-            this.groupBox1.Controls.Add(this.button2);
+            this.groupBox1.Controls.Add(this.previewButton);
             this.groupBox1.Controls.Add(this.label7);
             this.groupBox1.Controls.Add(this.label8);
             this.groupBox1.Controls.Add(this.sequenceRpsXInput);
@@ -1989,17 +1989,17 @@ namespace Program
             this.ClientSize = new System.Drawing.Size(869, 531);
             this.Controls.Add(this.feUpDown);
             this.Controls.Add(this.label9);
-            this.Controls.Add(this.checkBox1);
+            this.Controls.Add(this.solveCheckBox);
             this.Controls.Add(this.statusStrip1);
             this.Controls.Add(this.checkBoxHq);
             this.Controls.Add(this.groupBox1);
-            this.Controls.Add(this.numericUpDown1);
+            this.Controls.Add(this.atomSizeUpDown);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.techniqueComboBox);
             this.Controls.Add(this.menuStrip1);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.numericUpDown2);
+            this.Controls.Add(this.bondSizeUpDown);
             this.Controls.Add(this.label3);
             this.ForeColor = System.Drawing.Color.Black;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -2010,8 +2010,8 @@ namespace Program
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.View3D_FormClosing);
             this.Shown += new System.EventHandler(this.View3D_Shown);
             this.ResizeBegin += new System.EventHandler(this.View3D_ResizeBegin);
-            ((System.ComponentModel.ISupportInitialize)(this.numericUpDown1)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.numericUpDown2)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.atomSizeUpDown)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.bondSizeUpDown)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceRpsYInput)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceFpsInput)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.sequenceLengthInput)).EndInit();

@@ -115,15 +115,15 @@ namespace Program.Tests
                 Assert.Equal(new object[] { "Plain", "Reflective" }, modes.Items.Cast<object>().ToArray());
                 modes.SelectedIndex = 1;
                 Find<CheckBox>(view3D, "checkBoxHq").Checked = false;
-                Find<NumericUpDown>(view3D, "numericUpDown1").Value = 80;
-                Find<NumericUpDown>(view3D, "numericUpDown2").Value = 60;
+                Find<NumericUpDown>(view3D, "atomSizeUpDown").Value = 80;
+                Find<NumericUpDown>(view3D, "bondSizeUpDown").Value = 60;
             }));
             WithView(view3D => On(view3D, () =>
             {
                 Assert.Equal("Reflective", Find<ComboBox>(view3D, "techniqueComboBox").SelectedItem);
                 Assert.False(Find<CheckBox>(view3D, "checkBoxHq").Checked);
-                Assert.Equal(80, Find<NumericUpDown>(view3D, "numericUpDown1").Value);
-                Assert.Equal(60, Find<NumericUpDown>(view3D, "numericUpDown2").Value);
+                Assert.Equal(80, Find<NumericUpDown>(view3D, "atomSizeUpDown").Value);
+                Assert.Equal(60, Find<NumericUpDown>(view3D, "bondSizeUpDown").Value);
             }));
         }
 
@@ -167,7 +167,7 @@ namespace Program.Tests
         {
             WithView(view3D => On(view3D, () =>
             {
-                Find<ComboBox>(view3D, "comboBox1").SelectedItem = "320x240";
+                Find<ComboBox>(view3D, "sizeComboBox").SelectedItem = "320x240";
                 Assert.Equal(new System.Drawing.Size(320, 240), Find<Panel>(view3D, "panel1").Size);
                 Viewport viewport = ((Device)Field(view3D, "device")).Viewport;
                 Assert.Equal(318, viewport.Width);
@@ -187,7 +187,7 @@ namespace Program.Tests
                     Find<NumericUpDown>(view3D, "sequenceLengthInput").Value = 1;
                     Find<NumericUpDown>(view3D, "sequenceFpsInput").Value = 10;
                 });
-                view3D.BeginInvoke((Action)(() => Find<Button>(view3D, "button1").PerformClick()));
+                view3D.BeginInvoke((Action)(() => Find<Button>(view3D, "renderButton").PerformClick()));
                 // The save dialog is Mono's own form: its file name box and its Save button.
                 FileDialog dialog = (FileDialog)Field(view3D, "sequenceSaveFileDialog");
                 Func<string, object> part = name => typeof(FileDialog).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
@@ -215,7 +215,7 @@ namespace Program.Tests
                 Find<NumericUpDown>(view3D, "sequenceLengthInput").Value = 1;
                 Find<NumericUpDown>(view3D, "sequenceFpsInput").Value = 10;
                 Find<NumericUpDown>(view3D, "sequenceRpsXInput").Value = 0.25m;
-                Find<Button>(view3D, "button2").PerformClick();
+                Find<Button>(view3D, "previewButton").PerformClick();
                 Assert.True(view3D.Enabled);
                 Matrix quarter = Matrix.RotationY((float)Math.PI / 2), camera = (Matrix)Field(view3D, "camMatrix");
                 Assert.Equal(quarter.M11, camera.M11, 4);
