@@ -25,7 +25,7 @@ namespace Program
         /// Field of view as a fraction of pi.
         /// </summary>
         float zoom = 0.4f;
-        Formula3D formular = new Formula3D();
+        Formula3D formula = new Formula3D();
         Matrix camMatrix = Matrix.Identity;
         System.Drawing.Point lastMousePos = System.Drawing.Point.Empty;
         /// <summary>
@@ -81,9 +81,9 @@ namespace Program
         private ToolStripSeparator toolStripSeparator3;
         private ToolStripMenuItem hintergrundfarbeToolStripMenuItem;
         private ColorDialog colorDialog1;
-        string currentHoveMsg = "";
+        string currentHoverMsg = "";
         /// <summary>
-        /// Number of leading characters of currentHoveMsg currently shown.
+        /// Number of leading characters of currentHoverMsg currently shown.
         /// </summary>
         int currentHoverMsgPartLength;
         private ToolStripMenuItem editToolStripMenuItem;
@@ -391,11 +391,11 @@ namespace Program
                     // Unprojecting the mouse at depth 1 gives a point on the far plane, and the
                     // pick ray runs from the eye toward it. Picking uses the same radius times
                     // atomSizePreFe as drawing, so hits match the visible spheres.
-                    Vector3 ov = Vector3.Unproject(new Vector3(lastMousePos.X, lastMousePos.Y, 1), device.Viewport, mProjection, mView, Matrix.Identity);
+                    Vector3 farPoint = Vector3.Unproject(new Vector3(lastMousePos.X, lastMousePos.Y, 1), device.Viewport, mProjection, mView, Matrix.Identity);
 
-                    foreach (Atom3D atom in formular.Atoms)
+                    foreach (Atom3D atom in formula.Atoms)
                     {
-                        if (Geometry.SphereBoundProbe(atom.P, (float)atom.E.Radius * atomSizePreFe, camPos, ov - camPos))
+                        if (Geometry.SphereBoundProbe(atom.P, (float)atom.E.Radius * atomSizePreFe, camPos, farPoint - camPos))
                         {
                             float d = (atom.P - camPos).Length();
                             if (d < mouse_over_atom_distance)
@@ -415,7 +415,7 @@ namespace Program
                     if (mouse_over_atom!=null)
                     {
                         Element e = mouse_over_atom.E;
-                        currentHoveMsg = e.Abbreviation + " ("+e.Name+ ")\nAtomic Number: " + e.Protons + "\nAtomic Mass: " + e.Mass.ToString("F03") + "\nElectronegativity: " + e.EN.ToString("F03") + "\nAtomic Radius: " + e.Radius.ToString("F03");
+                        currentHoverMsg = e.Abbreviation + " ("+e.Name+ ")\nAtomic Number: " + e.Protons + "\nAtomic Mass: " + e.Mass.ToString("F03") + "\nElectronegativity: " + e.EN.ToString("F03") + "\nAtomic Radius: " + e.Radius.ToString("F03");
                         currentHoverMsgPartLength = 0;
                     }
                 }
@@ -437,7 +437,7 @@ namespace Program
                         Matrix mWorldStep = Matrix.Identity;
                         if (sphereMesh != null && sphereMeshH != null && cylinderMesh != null && effect != null)
                         {
-                            foreach (Atom3D atom in formular.Atoms)
+                            foreach (Atom3D atom in formula.Atoms)
                             {
                                 mWorldStep.M41 = atom.P.X;
                                 mWorldStep.M42 = atom.P.Y;
@@ -489,7 +489,7 @@ namespace Program
                                 // along Z and is centred on the origin. Its Z axis is therefore
                                 // scaled by the half-vector mid - A, which spans A to B. X and Y
                                 // become two perpendicular axes scaled to the bond thickness.
-                                foreach (Connection3D con in formular.Connections)
+                                foreach (Connection3D con in formula.Connections)
                                 {
                                     Vector3 mid = (con.A.P + con.B.P) * 0.5f;
                                     Vector3 z = mid - con.A.P;
@@ -539,7 +539,7 @@ namespace Program
                                 // Set once outside the loop because every constraint is drawn in
                                 // the same colour.
                                 effect.SetValue(ehColor, ColorValue.FromColor(Color.White));
-                                foreach (Constraint3D con in formular.Constraints)
+                                foreach (Constraint3D con in formula.Constraints)
                                 {
                                     Vector3 mid = (con.A.P + con.B.P) * 0.5f;
                                     Vector3 z = mid - con.A.P;
@@ -592,20 +592,20 @@ namespace Program
 
                             // The list starts below the frametime line, at 45 px, and advances 20
                             // px per entry to match the height of font.
-                            int textPostion = 5 + 40;
+                            int textPosition = 5 + 40;
                             
-                            foreach (Constraint3D con in formular.Constraints)
+                            foreach (Constraint3D con in formula.Constraints)
                             {
-                                font.DrawText(null, "constraint " + con.A.E.Abbreviation + "-" + con.B.E.Abbreviation + " " + con.Distance, new Point(5, textPostion), System.Drawing.Color.FromArgb(120, 255, 255, 255));
-                                textPostion += 20;
+                                font.DrawText(null, "constraint " + con.A.E.Abbreviation + "-" + con.B.E.Abbreviation + " " + con.Distance, new Point(5, textPosition), System.Drawing.Color.FromArgb(120, 255, 255, 255));
+                                textPosition += 20;
                             }
 
-                            textPostion += 20;
+                            textPosition += 20;
 
-                            foreach (Atom3D atom in formular.Atoms)
+                            foreach (Atom3D atom in formula.Atoms)
                             {
-                                font.DrawText(null, "atom " + atom.E.Abbreviation + " at (" + atom.P.X + " " + atom.P.Y + " " + atom.P.Z + ") color (" + atom.E.Color.R + " " + atom.E.Color.G + " " + atom.E.Color.B + ")", new Point(5, textPostion), System.Drawing.Color.FromArgb(120, 255, 255, 255));
-                                textPostion += 20;
+                                font.DrawText(null, "atom " + atom.E.Abbreviation + " at (" + atom.P.X + " " + atom.P.Y + " " + atom.P.Z + ") color (" + atom.E.Color.R + " " + atom.E.Color.G + " " + atom.E.Color.B + ")", new Point(5, textPosition), System.Drawing.Color.FromArgb(120, 255, 255, 255));
+                                textPosition += 20;
                             }
                         }
                         
@@ -625,16 +625,16 @@ namespace Program
                             }
 
                             {
-                                if (currentHoveMsg != null && hoverMsgAlpha > 0)
+                                if (currentHoverMsg != null && hoverMsgAlpha > 0)
                                 {
                                     // One more character is revealed each frame until the whole
                                     // message shows. The count resets when a new atom is hovered
                                     // or the fade ends.
-                                    if (currentHoveMsg.Length > currentHoverMsgPartLength)
+                                    if (currentHoverMsg.Length > currentHoverMsgPartLength)
                                     {
                                         currentHoverMsgPartLength++;
                                     }
-                                    string part = currentHoveMsg.Substring(0, currentHoverMsgPartLength);
+                                    string part = currentHoverMsg.Substring(0, currentHoverMsgPartLength);
 
                                     Point p = lastMousePos;
                                     p.X += 10;
@@ -719,7 +719,7 @@ namespace Program
             // Each axis gets a random offset in [-20, 20). Setup adds the 2D position on top of
             // it.
             Atom3D atom = new Atom3D(e, new Vector3((float)rand.NextDouble() * 2f - 1f, (float)rand.NextDouble() * 2f - 1f, (float)rand.NextDouble() * 2f - 1f) * 20f);
-            formular.Atoms.Add(atom);
+            formula.Atoms.Add(atom);
             return atom;
         }
 
@@ -743,9 +743,9 @@ namespace Program
         private void Setup(Formula f)
         {
             
-            formular.Atoms.Clear();
-            formular.Constraints.Clear();
-            formular.Connections.Clear();
+            formula.Atoms.Clear();
+            formula.Constraints.Clear();
+            formula.Connections.Clear();
 
             Dictionary<Atom, Atom3D> newatoms = new Dictionary<Atom, Atom3D>();
             foreach (Atom a in f.Atoms)
@@ -762,17 +762,17 @@ namespace Program
                 Atom3D A = newatoms[con.A1];
                 Atom3D B = newatoms[con.A2];
 
-                formular.Connections.Add(new Connection3D(A, B));
+                formula.Connections.Add(new Connection3D(A, B));
                 // Every bond also becomes a distance constraint equal to the sum of the two
                 // element radii.
-                formular.Constraints.Add(new Constraint3D(A, B, (float)(Element.Elements[con.A1.Protons].Radius + Element.Elements[con.A2.Protons].Radius)));
+                formula.Constraints.Add(new Constraint3D(A, B, (float)(Element.Elements[con.A1.Protons].Radius + Element.Elements[con.A2.Protons].Radius)));
             }
 
             // duplicated atoms in tmp bindlist for tetra constraint solving
             {
                 // Equals sin 45 degrees, about 0.7071. It makes pos1 a unit vector at 45 degrees
                 // between +Y and +Z.
-                float rsin2sqrth = 1f/(float)Math.Sqrt(2);
+                float sin45 = 1f/(float)Math.Sqrt(2);
                 foreach (Atom atom in f.Atoms)
                 {
                     for (int i = 0; i < atom.tmpBoundAtoms.Count; i++)
@@ -811,19 +811,19 @@ namespace Program
                                 // puts a, the centre and b on a straight line at 180 degrees.
                                 if (acnt == 2 && bcnt == 2)
                                 {
-                                    formular.Constraints.Add(new Constraint3D(A, B, (float)(Element.Elements[atom.Protons].Radius*2 + Element.Elements[b.Protons].Radius+ Element.Elements[a.Protons].Radius)));
+                                    formula.Constraints.Add(new Constraint3D(A, B, (float)(Element.Elements[atom.Protons].Radius*2 + Element.Elements[b.Protons].Radius+ Element.Elements[a.Protons].Radius)));
                                 }
                                 else if ((acnt == 1 && bcnt == 2) || (bcnt == 1 && acnt==2))
                                 {
-                                    Vector3 pos1 = new Vector3(0.0f, rsin2sqrth, rsin2sqrth) * (float)(Element.Elements[a.Protons].Radius + Element.Elements[atom.Protons].Radius);
+                                    Vector3 pos1 = new Vector3(0.0f, sin45, sin45) * (float)(Element.Elements[a.Protons].Radius + Element.Elements[atom.Protons].Radius);
                                     Vector3 pos2 = new Vector3(0.0f, -1, 0) * (float)(Element.Elements[b.Protons].Radius + Element.Elements[atom.Protons].Radius);
-                                    formular.Constraints.Add(new Constraint3D(A, B,(float)(pos1- pos2).Length()));
+                                    formula.Constraints.Add(new Constraint3D(A, B,(float)(pos1- pos2).Length()));
                                 }
                                 else
                                 {
                                     Vector3 pos1 = new Vector3(0, 1, 0) * (float)(Element.Elements[a.Protons].Radius + Element.Elements[atom.Protons].Radius);
                                     Vector3 pos2 = new Vector3(0, -0.333333f, 0.94281f) * (float)(Element.Elements[b.Protons].Radius + Element.Elements[atom.Protons].Radius);
-                                    formular.Constraints.Add(new Constraint3D(A, B, (float)(pos1 - pos2).Length()));
+                                    formula.Constraints.Add(new Constraint3D(A, B, (float)(pos1 - pos2).Length()));
                                 }
 
                                 Core.LogLine("tetra-constraint acnt:" + acnt + " bcnt:" + bcnt);
@@ -857,7 +857,7 @@ namespace Program
                     if (form.solveCheckBox.Checked)
                     {
                         // The FE spinner value is passed to each approximation step.
-                        form.formular.ApproximationStep((float)form.feUpDown.Value);
+                        form.formula.ApproximationStep((float)form.feUpDown.Value);
                     }
                     form.Frame();
                     Application.DoEvents();
@@ -1020,18 +1020,18 @@ namespace Program
                     // The file type comes from the extension, not from the chosen filter.
                     // Extensions not listed below write nothing.
                     string ext = Path.GetExtension(fn).Substring(1).ToLowerInvariant();
-                    Microsoft.DirectX.Direct3D.Surface tsup = device.GetBackBuffer(0, 0, BackBufferType.Mono);
+                    Microsoft.DirectX.Direct3D.Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono);
                     switch (ext)
                     {
-                        case "bmp": SurfaceLoader.Save(fn, ImageFileFormat.Bmp, tsup); break;
+                        case "bmp": SurfaceLoader.Save(fn, ImageFileFormat.Bmp, backBuffer); break;
                         case "jpeg":
-                        case "jpg": SurfaceLoader.Save(fn, ImageFileFormat.Jpg, tsup); break;
-                        case "png": SurfaceLoader.Save(fn, ImageFileFormat.Png, tsup); break;
-                        case "tga": SurfaceLoader.Save(fn, ImageFileFormat.Tga, tsup); break;
-                        case "dds": SurfaceLoader.Save(fn, ImageFileFormat.Dds, tsup); break;
+                        case "jpg": SurfaceLoader.Save(fn, ImageFileFormat.Jpg, backBuffer); break;
+                        case "png": SurfaceLoader.Save(fn, ImageFileFormat.Png, backBuffer); break;
+                        case "tga": SurfaceLoader.Save(fn, ImageFileFormat.Tga, backBuffer); break;
+                        case "dds": SurfaceLoader.Save(fn, ImageFileFormat.Dds, backBuffer); break;
                     }
 
-                    tsup.Dispose();
+                    backBuffer.Dispose();
                 }
             }
         }
@@ -1057,8 +1057,8 @@ namespace Program
 
         private void copyToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Microsoft.DirectX.Direct3D.Surface tsup = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-            GraphicsStream imageStream = Microsoft.DirectX.Direct3D.SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, tsup);
+            Microsoft.DirectX.Direct3D.Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono);
+            GraphicsStream imageStream = Microsoft.DirectX.Direct3D.SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, backBuffer);
             // The back buffer is encoded as BMP in memory and then loaded as a System.Drawing
             // image for the clipboard. Mono's clipboard reads that image only when a program
             // pastes, so it is kept until the next copy replaces it.
@@ -1066,7 +1066,7 @@ namespace Program
             clipboardImage = System.Drawing.Image.FromStream(imageStream);
             Clipboard.SetImage(clipboardImage);
             imageStream.Close();
-            tsup.Dispose();
+            backBuffer.Dispose();
         }
 
         private void label3_Click(object sender, EventArgs e)
@@ -1166,7 +1166,7 @@ namespace Program
                 Matrix mWorldStep = Matrix.Identity;
                 if (sphereMesh != null && sphereMeshH != null && cylinderMesh != null && effect != null)
                 {
-                    foreach (Atom3D atom in formular.Atoms)
+                    foreach (Atom3D atom in formula.Atoms)
                     {
                         mWorldStep.M41 = atom.P.X;
                         mWorldStep.M42 = atom.P.Y;
@@ -1198,7 +1198,7 @@ namespace Program
                     // draw connections
                     if (bondSize > 0)
                     {
-                        foreach (Connection3D con in formular.Connections)
+                        foreach (Connection3D con in formula.Connections)
                         {
                             Vector3 mid = (con.A.P + con.B.P) * 0.5f;
                             Vector3 z = mid - con.A.P;
@@ -1243,7 +1243,7 @@ namespace Program
                     if (constraintsToolStripMenuItem.Checked)
                     {
                         effect.SetValue(ehColor, ColorValue.FromColor(Color.White));
-                        foreach (Constraint3D con in formular.Constraints)
+                        foreach (Constraint3D con in formula.Constraints)
                         {
                             Vector3 mid = (con.A.P + con.B.P) * 0.5f;
                             Vector3 z = mid - con.A.P;
@@ -1296,8 +1296,8 @@ namespace Program
                 if (!preview)
                 {
                     Graphics rwgraphic = Graphics.FromImage(avi_graphic);
-                    Microsoft.DirectX.Direct3D.Surface tsup = device.GetBackBuffer(0, 0, BackBufferType.Mono);
-                    GraphicsStream frameStream = Microsoft.DirectX.Direct3D.SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, tsup);
+                    Microsoft.DirectX.Direct3D.Surface backBuffer = device.GetBackBuffer(0, 0, BackBufferType.Mono);
+                    GraphicsStream frameStream = Microsoft.DirectX.Direct3D.SurfaceLoader.SaveToStream(ImageFileFormat.Bmp, backBuffer);
 
                     System.Drawing.Image frameImage = System.Drawing.Image.FromStream(frameStream);
                     // The negative height draws the frame mirrored vertically, starting at the
@@ -1306,7 +1306,7 @@ namespace Program
 
                     frameImage.Dispose();
                     frameStream.Close();
-                    tsup.Dispose();
+                    backBuffer.Dispose();
                     rwgraphic.Dispose();
 
                     avi.AddFrame();

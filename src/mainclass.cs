@@ -42,29 +42,29 @@ namespace Program
                 Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
 
-                MainForm o = null;
+                MainForm mainForm;
                 // The first command-line argument, if given, is passed to the main form to open at
                 // startup.
                 if (args != null)
                 {
                     if (args.Length > 0)
                     {
-                        o = new MainForm(args[0]);
+                        mainForm = new MainForm(args[0]);
                     }
                     else
                     {
-                        o = new MainForm();
+                        mainForm = new MainForm();
                     }
                 }
                 else
                 {
-                    o = new MainForm();
+                    mainForm = new MainForm();
                 }
                 Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 Thread.Sleep(100);
-                o.Show();
-                o.WindowState = FormWindowState.Maximized;
+                mainForm.Show();
+                mainForm.WindowState = FormWindowState.Maximized;
                 Thread.Sleep(100);
                 System.Windows.Forms.Application.DoEvents();
                 System.Windows.Forms.Application.DoEvents();
@@ -81,7 +81,7 @@ namespace Program
                     System.Windows.Forms.Application.DoEvents();
                     // Any exception during startup or the form's message loop ends up in the error
                     // dialog below.
-                    System.Windows.Forms.Application.Run(o);
+                    System.Windows.Forms.Application.Run(mainForm);
                 }
             }
             catch (Exception exc)

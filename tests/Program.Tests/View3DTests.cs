@@ -142,7 +142,7 @@ namespace Program.Tests
                 });
                 Assert.True(WaitFor(() => hovers(panel.ClientSize.Width / 2, panel.ClientSize.Height / 2)));
                 Assert.Equal("O (Oxygen)\nAtomic Number: 8\nAtomic Mass: 15.999\nElectronegativity: 3.440\nAtomic Radius: 66.000",
-                    On(view3D, () => Field(view3D, "currentHoveMsg")));
+                    On(view3D, () => Field(view3D, "currentHoverMsg")));
                 Assert.True(WaitFor(() => !hovers(1, 1)));
             });
         }
