@@ -50,9 +50,6 @@ namespace Program
             get { return Protons - Electrons; }
             set { Electrons = Protons - value; }
         }
-        [System.ComponentModel.Browsable(false)]
-        public int Ladung { get { return Protons - Electrons; } set { Electrons = Protons - value; } }
-
         [System.ComponentModel.Category("Atom")]
         public string Element
         {
@@ -64,14 +61,12 @@ namespace Program
             // count; a neutral C set to N stays neutral.
             set
             {
-                int ladung = Ladung;
+                int charge = ElectricCharge;
                 Protons = Program.Element.FindByAbbreviation(value).Protons;
-                Ladung = ladung;
+                ElectricCharge = charge;
             }
         }
 
-        [System.ComponentModel.Browsable(false)]
-        public int Current { get { return Protons - Electrons; } set { Electrons = Protons - value; } }
         [System.ComponentModel.Category("Atom")]
         [System.ComponentModel.Browsable(true)]
         public int OuterElectrons
@@ -138,10 +133,10 @@ namespace Program
                                         }
                                         else Core.LogLine("format error: attribute p not found");
 
-                                        //Current, Loading attribute "c"
+                                        //charge, attribute "c"
                                         if (n.MoveToAttribute("c", ""))
                                         {
-                                            a.Current = n.ValueAsInt;
+                                            a.ElectricCharge = n.ValueAsInt;
                                             n.MoveToParent();
                                         }
                                         else Core.LogLine("format error: attribute c not found");
@@ -320,7 +315,7 @@ namespace Program
                 w.WriteAttributeString("i", i.ToString());
                 w.WriteAttributeString("p", a.Protons.ToString());
                 w.WriteAttributeString("m", (a.Neutrons + a.Protons).ToString());
-                w.WriteAttributeString("c", a.Current.ToString());
+                w.WriteAttributeString("c", a.ElectricCharge.ToString());
                 // Coordinates follow the current culture, which startup sets to invariant.
                 w.WriteAttributeString("x", a.Position.X.ToString());
                 w.WriteAttributeString("y", a.Position.Y.ToString());
