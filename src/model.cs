@@ -178,8 +178,8 @@ namespace Program
                                         {
                                             Core.LogLine("format error: invalid index");
                                             // continue inside the do-while still advances to the
-                                            // next sibling, but the navigator has not moved back
-                                            // to the parent here.
+                                            // next sibling, as the navigator is back on the atom
+                                            // element here.
                                             continue;
                                         }
                                         if (i >= nextIndex)
@@ -193,14 +193,14 @@ namespace Program
                                 case "binding":
                                     {
                                         Core.LogLine("binding found");
-                                        Connection a = new Connection();
+                                        Connection con = new Connection();
                                         //A-index
                                         if (n.MoveToAttribute("a", ""))
                                         {
                                             // A binding naming an unknown index, or lacking a or
                                             // b, is dropped; the navigator goes back to the
                                             // binding before continue.
-                                            if (atomsByIndex.TryGetValue(n.ValueAsInt, out a.A1))
+                                            if (atomsByIndex.TryGetValue(n.ValueAsInt, out con.A1))
                                             {
                                             }
                                             else
@@ -217,7 +217,7 @@ namespace Program
                                         //B-index
                                         if (n.MoveToAttribute("b", ""))
                                         {
-                                            if (atomsByIndex.TryGetValue(n.ValueAsInt, out a.A2))
+                                            if (atomsByIndex.TryGetValue(n.ValueAsInt, out con.A2))
                                             {
                                             }
                                             else
@@ -237,7 +237,7 @@ namespace Program
                                         bool exists = false;
                                         foreach (Connection c in Connections)
                                         {
-                                            if ((c.A1 == a.A1 && c.A2 == a.A2) || (c.A2 == a.A1 && c.A1 == a.A2))
+                                            if ((c.A1 == con.A1 && c.A2 == con.A2) || (c.A2 == con.A1 && c.A1 == con.A2))
                                             {
                                                 c.Count++;
                                                 exists = true;
@@ -246,7 +246,7 @@ namespace Program
                                         }
                                         if (exists) continue;
 
-                                        Connections.Add(a);
+                                        Connections.Add(con);
                                     }
                                     break;
                                 default:
@@ -292,7 +292,7 @@ namespace Program
                     LoadFromXml(new System.Xml.XPath.XPathDocument(reader));
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Every failure, including a missing file, is reported as an invalid file type.
                 System.Windows.Forms.MessageBox.Show("Could not load \"" + file_name + "\"\nInvalid file type.", "Chemitorium", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
