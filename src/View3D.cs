@@ -341,8 +341,8 @@ namespace Program
                 // meaningless.
                 long ticks = DateTime.Now.Ticks;
                 long dticks = ticks - lasttime;
-                double ticks_per_s = (10 * 1000 * 1000);
-                double frametimeS = (double)dticks / ticks_per_s;
+                double ticks_per_s = TimeSpan.TicksPerSecond;
+                double frametimeS = dticks / ticks_per_s;
 
                 // Both spinners are percentages. With the defaults 90 and 70, atomSizePreFe is 0.9
                 // and bondSize is 0.7 * 0.9 = 0.63, so bond thickness also follows the atom-size
@@ -365,7 +365,7 @@ namespace Program
                     new Vector3(camMatrix.M21, camMatrix.M22, camMatrix.M23));
                 // The field of view is zoom * pi, so 0.4 gives 72 degrees. Near and far clipping
                 // at 10 and 10000 bound the usable range of r.
-                Matrix mProjection = Matrix.PerspectiveFovLH((float)Math.PI * zoom, (float)device.Viewport.Width / (float)device.Viewport.Height, clipNear, clipFar);
+                Matrix mProjection = Matrix.PerspectiveFovLH((float)Math.PI * zoom, (float)device.Viewport.Width / device.Viewport.Height, clipNear, clipFar);
                 Vector3 camPos = new Vector3(camMatrix.M41 - camMatrix.M31 * r, camMatrix.M42 - camMatrix.M32 * r, camMatrix.M43 - camMatrix.M33 * r);
 
                 if (effect != null)
@@ -384,8 +384,6 @@ namespace Program
                 // The sentinel exceeds any distance inside the far clip of 10000. The nearest hit
                 // sphere centre wins when spheres overlap along the ray.
                 float mouse_over_atom_distance = 1e9f;
-
-                Vector3 lightDir;
 
                 {
                     // Unprojecting the mouse at depth 1 gives a point on the far plane, and the
@@ -424,7 +422,7 @@ namespace Program
                 {
                     // The light direction follows the camera's forward row, so the lit side always
                     // faces the viewer.
-                    lightDir = new Vector3(camMatrix.M31, camMatrix.M32, camMatrix.M33);
+                    Vector3 lightDir = new Vector3(camMatrix.M31, camMatrix.M32, camMatrix.M33);
                     lightDir.Normalize();
                     device.Lights[1].Direction = lightDir;
                     device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, bgcolor, 1, 0);
@@ -817,13 +815,13 @@ namespace Program
                                 {
                                     Vector3 pos1 = new Vector3(0.0f, sin45, sin45) * (float)(Element.Elements[a.Protons].Radius + Element.Elements[atom.Protons].Radius);
                                     Vector3 pos2 = new Vector3(0.0f, -1, 0) * (float)(Element.Elements[b.Protons].Radius + Element.Elements[atom.Protons].Radius);
-                                    formula.Constraints.Add(new Constraint3D(A, B,(float)(pos1- pos2).Length()));
+                                    formula.Constraints.Add(new Constraint3D(A, B, (pos1 - pos2).Length()));
                                 }
                                 else
                                 {
                                     Vector3 pos1 = new Vector3(0, 1, 0) * (float)(Element.Elements[a.Protons].Radius + Element.Elements[atom.Protons].Radius);
                                     Vector3 pos2 = new Vector3(0, -0.333333f, 0.94281f) * (float)(Element.Elements[b.Protons].Radius + Element.Elements[atom.Protons].Radius);
-                                    formula.Constraints.Add(new Constraint3D(A, B, (float)(pos1 - pos2).Length()));
+                                    formula.Constraints.Add(new Constraint3D(A, B, (pos1 - pos2).Length()));
                                 }
 
                                 Core.LogLine("tetra-constraint acnt:" + acnt + " bcnt:" + bcnt);
@@ -925,7 +923,7 @@ namespace Program
             // Scales the camera distance exponentially. One wheel notch of 120 multiplies r by
             // e^0.12, about 1.13. Wheel forward moves the camera away and wheel back moves it
             // closer.
-            r *= (float)Math.Exp((e.Delta) * 0.001);
+            r *= (float)Math.Exp(e.Delta * 0.001);
         }
 
         private void button1_Click(object sender, EventArgs e)
@@ -1140,7 +1138,7 @@ namespace Program
                     new Vector3(camMatrix.M41 - camMatrix.M31 * r, camMatrix.M42 - camMatrix.M32 * r, camMatrix.M43 - camMatrix.M33 * r),
                     new Vector3(0, 0, 0),
                     new Vector3(camMatrix.M21, camMatrix.M22, camMatrix.M23));
-                Matrix mProjection = Matrix.PerspectiveFovLH((float)Math.PI * zoom, (float)device.Viewport.Width / (float)device.Viewport.Height, clipNear, clipFar);
+                Matrix mProjection = Matrix.PerspectiveFovLH((float)Math.PI * zoom, (float)device.Viewport.Width / device.Viewport.Height, clipNear, clipFar);
                 Vector3 camPos = new Vector3(camMatrix.M41 - camMatrix.M31 * r, camMatrix.M42 - camMatrix.M32 * r, camMatrix.M43 - camMatrix.M33 * r);
 
                 if (effect != null)
@@ -1154,9 +1152,7 @@ namespace Program
                     effect.SetValue(ehViewPosition, camPos4);
                 }
 
-                Vector3 lightDir;
-
-                lightDir = new Vector3(camMatrix.M31, camMatrix.M32, camMatrix.M33);
+                Vector3 lightDir = new Vector3(camMatrix.M31, camMatrix.M32, camMatrix.M33);
                 lightDir.Normalize();
                 device.Lights[1].Direction = lightDir;
                 device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, bgcolor, 1, 0);
