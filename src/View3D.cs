@@ -71,7 +71,7 @@ namespace Program
         private ToolStripMenuItem fileToolStripMenuItem;
         private ToolStripMenuItem saveToolStripMenuItem;
         private ToolStripMenuItem exitToolStripMenuItem;
-        private ToolStripMenuItem toolsToolStripMenuItem;
+        private ToolStripMenuItem viewToolStripMenuItem;
         private ToolStripMenuItem optionsToolStripMenuItem;
         private ToolStripSeparator toolStripSeparator1;
         private SaveFileDialog exportSaveFileDialog;
@@ -1419,7 +1419,7 @@ namespace Program
             this.exitToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.editToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.copyToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.toolsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+            this.viewToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.optionsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
             this.constraintsToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -1833,7 +1833,7 @@ namespace Program
             this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.fileToolStripMenuItem,
             this.editToolStripMenuItem,
-            this.toolsToolStripMenuItem});
+            this.viewToolStripMenuItem});
             this.menuStrip1.Location = new System.Drawing.Point(0, 0);
             this.menuStrip1.Name = "menuStrip1";
             this.menuStrip1.Size = new System.Drawing.Size(869, 27);
@@ -1891,18 +1891,18 @@ namespace Program
             this.copyToolStripMenuItem.Text = "Copy Image to Clipboard";
             this.copyToolStripMenuItem.Click += new System.EventHandler(this.copyToolStripMenuItem_Click);
             // 
-            // toolsToolStripMenuItem
+            // viewToolStripMenuItem
             // 
-            this.toolsToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.viewToolStripMenuItem.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.optionsToolStripMenuItem,
             this.toolStripSeparator2,
             this.constraintsToolStripMenuItem,
             this.loggingToolStripMenuItem,
             this.toolStripSeparator3,
             this.hintergrundfarbeToolStripMenuItem});
-            this.toolsToolStripMenuItem.Name = "toolsToolStripMenuItem";
-            this.toolsToolStripMenuItem.Size = new System.Drawing.Size(50, 23);
-            this.toolsToolStripMenuItem.Text = "View";
+            this.viewToolStripMenuItem.Name = "viewToolStripMenuItem";
+            this.viewToolStripMenuItem.Size = new System.Drawing.Size(50, 23);
+            this.viewToolStripMenuItem.Text = "View";
             // 
             // optionsToolStripMenuItem
             // 
