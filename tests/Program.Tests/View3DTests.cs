@@ -56,14 +56,14 @@ namespace Program.Tests
             Assert.False(main.IsDisposed);
         }
 
-        static void WithView(Action<View3D> job)
+        static void WithView(Action<View3D> action)
         {
             using (MainForm main = MainFormTests.Open("oxygen.xml", Oxygen))
             {
                 View3D view3D = Open(main);
                 try
                 {
-                    job(view3D);
+                    action(view3D);
                 }
                 finally
                 {
